@@ -307,9 +307,9 @@ namespace Wellalin.PICalc
 
                     if (scm != null)
                     {
-                        // Structure inputs scale with the amount. The third argument is the full
-                        // cycle time here, not time per unit as with a single schematic.
-                        var t = new PISchematic(scm, amount*(int) material.Quantity, scm.CycleTime.TotalSeconds);
+                        // Structure inputs scale with the amount. The third argument is the time
+                        // per unit, as with a single schematic.
+                        var t = new PISchematic(scm, amount*(int) material.Quantity, scm.CycleTime.TotalSeconds/scm.Output[0].Quantity);
 
                         AddToResults(t);
                     }
@@ -1035,7 +1035,7 @@ namespace Wellalin.PICalc
         {
             advancedMode = chkAdvanced.IsChecked.Value;
 
-            btnCalculate.Content = "Add";
+            btnCalculate.Content = advancedMode ? "Add" : "Calculate";
 
             if (advancedMode)
             {
