@@ -31,9 +31,9 @@ namespace Wellalin.PICalc
         /// </summary>
         private void txtCode_TextChanged(object sender, TextChangedEventArgs e)
         {
-            // Any non-empty text closes the window, so the first typed or pasted character ends
-            // input; AuthCode then returns whatever text was there.
-            if (txtCode.Text.Length > 0)
+            // The window closes once all nine digits are there, whether typed or pasted; a
+            // shorter text keeps it open for more input.
+            if (txtCode.Text.Length >= 9)
             {
                 // Close this window automatically.
                 Close();
@@ -46,7 +46,7 @@ namespace Wellalin.PICalc
         private void Button_Click_1(object sender, RoutedEventArgs e)
         {
             // Non-text clipboard content is ignored; setting Text raises TextChanged, which closes
-            // the window.
+            // the window once the code is complete.
             if (Clipboard.ContainsText())
                 txtCode.Text = Clipboard.GetText();
         }

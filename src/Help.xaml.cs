@@ -25,13 +25,16 @@ namespace Wellalin.PICalc
             lblVersion.Content = "PICalc v" + version.Major + "." + version.Minor;
 
             // Load help file.
-            FileStream file = File.Open("PICalc Help.rtf", FileMode.Open, FileAccess.Read, FileShare.Read);
-            // The help file is opened relative to the current working directory, not the
-            // executable's folder, and a missing file throws from File.Open during construction.
-            FlowDocument doc = new FlowDocument();
-            TextRange range = new TextRange(doc.ContentStart, doc.ContentEnd);
-            range.Load(file, DataFormats.Rtf);
-            fraHelp.Document = doc;
+            using (FileStream file = File.Open("PICalc Help.rtf", FileMode.Open, FileAccess.Read, FileShare.Read))
+            {
+                // The help file is opened relative to the current working directory, not the
+                // executable's folder, and a missing file throws from File.Open during
+                // construction.
+                FlowDocument doc = new FlowDocument();
+                TextRange range = new TextRange(doc.ContentStart, doc.ContentEnd);
+                range.Load(file, DataFormats.Rtf);
+                fraHelp.Document = doc;
+            }
         }
 
         private void Image_MouseUp_1(object sender, MouseButtonEventArgs e)

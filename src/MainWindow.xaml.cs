@@ -486,6 +486,10 @@ namespace Wellalin.PICalc
 
         private void treeSchematics_SelectedItemChanged(object sender, RoutedPropertyChangedEventArgs<object> e)
         {
+            // The separator already sits in the tree, so it cannot become the button's content.
+            if (treeSchematics.SelectedItem is Separator)
+                return;
+
             // Picking a group only expands it, and the popup stays open until an item is chosen.
             if (treeSchematics.SelectedItem is PIGroup)
             {
@@ -661,6 +665,7 @@ namespace Wellalin.PICalc
             }
             catch (Exception)
             {
+                MessageBox.Show("There was a problem saving the image, please try again.", "PICalc", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
         }
 
@@ -698,6 +703,7 @@ namespace Wellalin.PICalc
             }
             catch (Exception)
             {
+                MessageBox.Show("There was a problem saving the image, please try again.", "PICalc", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
         }
 
@@ -768,11 +774,10 @@ namespace Wellalin.PICalc
 
                 if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    var stream = new StreamWriter(dialog.FileName);
-
-                    DoCSVExport(stream);
-
-                    stream.Close();stream.Dispose();
+                    using (var stream = new StreamWriter(dialog.FileName))
+                    {
+                        DoCSVExport(stream);
+                    }
 
 
                     try
@@ -786,6 +791,7 @@ namespace Wellalin.PICalc
             }
             catch (Exception)
             { 
+                MessageBox.Show("There was a problem saving the list, please try again.", "PICalc", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
         }
 
@@ -1049,6 +1055,11 @@ namespace Wellalin.PICalc
 
         private void btnClear_Click(object sender, RoutedEventArgs e)
         {
+            // As with the Calculate button, the click is ignored while a price lookup is still
+            // enumerating results on another thread.
+            if (bw != null)
+                return;
+
             results.Clear();
             normalMaterials.Clear();
             requiredSkills.Clear();
