@@ -8,9 +8,9 @@ namespace Wellalin.PICalc.Data
         /// Pairs one processed material with the raw material and planet types it comes from; the
         /// planet array is kept by reference, not copied.
         /// </summary>
-        public RequiredMaterial(ProductType precessedMaterial, int processedQuantity, ProductType rawMaterial, int rawQuantity, string[] planets)
+        public RequiredMaterial(ProductType processedMaterial, int processedQuantity, ProductType rawMaterial, int rawQuantity, string[] planets)
         {
-            ProcessedMaterial = precessedMaterial;
+            ProcessedMaterial = processedMaterial;
             ProcessedQuantity = processedQuantity;
             RawMaterial = rawMaterial;
             RawQuantity = rawQuantity;
