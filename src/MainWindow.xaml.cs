@@ -77,9 +77,9 @@ namespace Wellalin.PICalc
             //  Read in all the static data
             EveData = new DataCore();
 
-            var dataRreader = new StaticDataDataReader(EveData, AppDomain.CurrentDomain.BaseDirectory);
+            var dataReader = new StaticDataDataReader(EveData, AppDomain.CurrentDomain.BaseDirectory);
 
-            dataRreader.Read(DataTypes.Schematics);
+            dataReader.Read(DataTypes.Schematics);
 
             priceLookup = new PriceLookup(new EveCentralMarketApi(EveData));
 
