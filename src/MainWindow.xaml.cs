@@ -294,13 +294,11 @@ namespace Wellalin.PICalc
             }
 
             //  items are PI schematics, POS structures or components of a PI schematic
-            var obj = btnSchematics.Content as POSStructure;
+            var pos = btnSchematics.Content as POSStructure;
 
-            if (obj != null)
+            if (pos != null)
             {
                 //  combining in a POS
-                var pos = obj;
-
                 foreach (var material in pos.Materials)
                 {
                     var scm = FindSchematic(material.RequiredType);

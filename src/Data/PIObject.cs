@@ -69,11 +69,11 @@ namespace Wellalin.PICalc.Data
 
                 // Find maximum time for all children.
                 TimeSpan maximum = new TimeSpan();
-                foreach (PIProduct product in Components)
+                foreach (PIObject child in Components)
                 {
-                    if (product.Time > maximum)
+                    if (child.Time > maximum)
                     {
-                        maximum = product.Time;
+                        maximum = child.Time;
                     }
                 }
                 maximum = maximum.Add(TimeSpan.FromSeconds(timePerUnit * Quantity));
