@@ -1,42 +1,17 @@
-using EveAI.Live.Market;
 using EveAI.Product;
 
 namespace Wellalin.PICalc.Data
 {
-    class NormalMaterial : PIObject
+    /// <summary>
+    /// A structure material that no schematic makes: a product with no production time and no children.
+    /// </summary>
+    class NormalMaterial : PIProduct
     {
         /// <summary>
         /// Initialises a new instance of this class.
         /// </summary>
-        public NormalMaterial(ProductType product, int quantity) : base (quantity, 0)
+        public NormalMaterial(ProductType product, int quantity) : base (product, quantity, 0)
         {
-            this.product = product;
         }
-
-        public override string Name
-        {
-            get { return product.Name; }
-        }
-
-        public override string Icon
-        {
-            get { return IconHelper.GetIcon(product.Icon); }
-        }
-
-        /// <summary>
-        /// Looks up the market value through the PriceLookup class.
-        /// </summary>
-        public override void GetValueFromMarket(PriceLookup priceLookup, PIObject.UpdateDelegate update)
-        {
-            // Repeated lookups of the same product are answered from the region cache. update runs
-            // even when no statistics come back, so it must not be null.
-            ProductStatistics stats = priceLookup.GetProductStatistics(product);
-            // "stat" can be null, if there is e.g. no path between the selected regions.
-            GetValueFromMarket(stats);
-            // Fire the updated event.
-            update.Invoke();
-        }
-
-        private ProductType product;
     }
 }

@@ -27,13 +27,17 @@ namespace Wellalin.PICalc.Data
         }
 
         /// <summary>
-        /// Looks up the market value as NormalMaterial does, then does the same for every child with
-        /// the same update, so update runs once for each node of the tree.
+        /// Looks up the market value through the PriceLookup class, then does the same for every
+        /// child with the same update, so update runs once for each node of the tree.
         /// </summary>
         public override void GetValueFromMarket(PriceLookup priceLookup, PIObject.UpdateDelegate update)
         {
+            // Repeated lookups of the same product are answered from the region cache. update runs
+            // even when no statistics come back, so it must not be null.
             ProductStatistics stats = priceLookup.GetProductStatistics(product);
+            // "stat" can be null, if there is e.g. no path between the selected regions.
             GetValueFromMarket(stats);
+            // Fire the updated event.
             update.Invoke();
 
             foreach (PIObject child in Components)
